@@ -91,16 +91,15 @@ public class AchievementsManager : MonoBehaviour
 
     public void Initialize(int clientVersion, string userId, List<Achievement> achievements, Assembly assemblyToSearch = null)
     {
-        this.clientVersion = clientVersion;
-        this.userIdForPlayerPref = userId;
-        this.assemblyToSearch = assemblyToSearch;
-        // On a null list the version, user ID and assembly are already stored, but initialized
-        // keeps its previous value.
+        // A null list leaves the manager as it was.
         if (achievements == null)
         {
             Debug.LogError("Achievements list can not be null!");
             return;
         }
+        this.clientVersion = clientVersion;
+        this.userIdForPlayerPref = userId;
+        this.assemblyToSearch = assemblyToSearch;
         inputAchievements = new List<Achievement>(achievements);
 
         // Stops a first run pass left over from an earlier Initialize, such as one started by
@@ -187,6 +186,7 @@ public class AchievementsManager : MonoBehaviour
 
         // Runs after the level map is built so stored completions can reach their achievements.
         AchiServerSynchReq();
+        LoadLatestAchievements();
 
         fuctionsToCheckForBackwardCompatibility = new List<AchievementFunction>();
 
