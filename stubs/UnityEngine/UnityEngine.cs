@@ -15,6 +15,7 @@ namespace UnityEngine
         public Coroutine StartCoroutine(IEnumerator routine)
         {
             Coroutine coroutine = new Coroutine(routine);
+            Time.running.Add(coroutine);
             Time.Resume(coroutine);
             return coroutine;
         }
@@ -71,10 +72,6 @@ namespace UnityEngine
 
         internal static void Resume(Coroutine coroutine)
         {
-            if (!running.Contains(coroutine))
-            {
-                running.Add(coroutine);
-            }
             if (coroutine.routine.MoveNext())
             {
                 WaitForSeconds wait = coroutine.routine.Current as WaitForSeconds;
