@@ -86,7 +86,7 @@ public class AchievementsManager : MonoBehaviour
         get { return localInstance; }
     }
 
-    private List<AchievementFunction> fuctionsToCheckForBackwardCompatibility;
+    private List<AchievementFunction> functionsToCheckForBackwardCompatibility;
     private Coroutine checkBackwardCompatibilityCoroutine, updateInterfaceCoroutine;
 
     public void Initialize(int clientVersion, string userId, List<Achievement> achievements, Assembly assemblyToSearch = null)
@@ -188,14 +188,14 @@ public class AchievementsManager : MonoBehaviour
         AchiServerSynchReq();
         LoadLatestAchievements();
 
-        fuctionsToCheckForBackwardCompatibility = new List<AchievementFunction>();
+        functionsToCheckForBackwardCompatibility = new List<AchievementFunction>();
 
         // Handlers that failed to instantiate are null and are left out of the first run checks.
         foreach(KeyValuePair<string, AchievementFunction> kvp in m_kActionTypeHandlers)
         {
             if (kvp.Value != null)
             {
-                fuctionsToCheckForBackwardCompatibility.Add(kvp.Value);
+                functionsToCheckForBackwardCompatibility.Add(kvp.Value);
             }
         }
 
@@ -208,14 +208,14 @@ public class AchievementsManager : MonoBehaviour
 
     IEnumerator CheckBackwardCompatibilityCoroutine()
     {
-        while(fuctionsToCheckForBackwardCompatibility.Count > 0)
+        while(functionsToCheckForBackwardCompatibility.Count > 0)
         {
             // Goes backwards so RemoveAt does not skip the next element.
-            for(int i = fuctionsToCheckForBackwardCompatibility.Count - 1; i >= 0; i--)
+            for(int i = functionsToCheckForBackwardCompatibility.Count - 1; i >= 0; i--)
             {
-                if (fuctionsToCheckForBackwardCompatibility[i].ThrowEventsForBackwardCompatibility())
+                if (functionsToCheckForBackwardCompatibility[i].ThrowEventsForBackwardCompatibility())
                 {
-                    fuctionsToCheckForBackwardCompatibility.RemoveAt(i);
+                    functionsToCheckForBackwardCompatibility.RemoveAt(i);
                 }
             }
             // Handlers that returned false are asked again every second until all have returned
