@@ -136,14 +136,13 @@ public class AchievementsManager : MonoBehaviour
             }
         }
 
-        // This loops over the caller's list, not the copy stored for resets.
-        List<Achievement> inList = achievements;
         m_kAchievements.Clear();
         m_kAchievementsInGroups.Clear();
 
-        for (int i = 0; i < inList.Count; i++)
+        // This loops over the caller's list, not the copy stored for resets.
+        for (int i = 0; i < achievements.Count; i++)
         {
-            Achievement inAchi = inList[i];
+            Achievement inAchi = achievements[i];
             // A version bound of zero or less means no bound on that side; achievements without an
             // action type are skipped.
             if ((inAchi.minClientVersion > 0 && clientVersion < inAchi.minClientVersion) ||
